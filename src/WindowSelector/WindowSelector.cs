@@ -91,10 +91,10 @@ namespace LiquidVideo
 
 		public LiquidWindow()
 		{
-			vlcInstallDirectory=Path.GetDirectoryName(Assembly.GetExecutingAssembly().CodeBase).Substring(6);
+			vlcInstallDirectory=Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 			_LoadSkin("back.rgn");  
 
-			_defaultFile = vlcInstallDirectory + "\\media\\fish.mpg";
+			_defaultFile = Path.Combine(vlcInstallDirectory, "media", "fish.mpg");
 			_fileName = _defaultFile;  
 
 			InitializeComponent();
@@ -134,7 +134,7 @@ namespace LiquidVideo
 		{
 			Win32.SetWindowPos(this.Handle, (IntPtr)Win32.HWND_TOPMOST,-1000,-1000, this.Width, this.Height, Win32.SWP_SHOWWINDOW | Win32.SWP_NOMOVE | Win32.SWP_NOSIZE);
 			byte [] RegionData = null;
-			using(FileStream fs=new FileStream(vlcInstallDirectory+"\\"+skinfile,FileMode.Open,FileAccess.Read,FileShare.Read))
+			using(FileStream fs=new FileStream(Path.Combine(vlcInstallDirectory,skinfile),FileMode.Open,FileAccess.Read,FileShare.Read))
 			{
 				BinaryReader br=new BinaryReader(fs);
 				RegionData =br.ReadBytes((int)fs.Length);   
