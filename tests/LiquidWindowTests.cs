@@ -126,7 +126,7 @@ namespace LiquidVideo.Tests
 			PlayInDesktop();
 			Assert.IsFalse(Get<CheckBox>("_cbIE").Checked);
 			Rectangle screen = Screen.PrimaryScreen.Bounds;
-			Assert.IsTrue(IsVideo(Pixel(new Point(screen.Right - 5, screen.Bottom - 5))));
+			Assert.IsTrue(IsVideo(Pixel(new Point(screen.Right - 5, screen.Height * 3 / 4))));
 		}
 
 		[Test]
