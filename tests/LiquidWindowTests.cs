@@ -141,14 +141,13 @@ namespace LiquidVideo.Tests
 		public void SnapTakesASnapshotOnlyWhilePlaying()
 		{
 			string personal = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-			Point snap = Center(Get<PictureBox>("_btnSnap"));
 			int before = Directory.GetFiles(personal, "vlcsnap-*.png").Length;
-			Xdo("mousemove {0} {1} click 1", snap.X, snap.Y);
+			Click(Get<PictureBox>("_btnSnap"));
 			Pump(1500);
 			Assert.AreEqual(before, Directory.GetFiles(personal, "vlcsnap-*.png").Length);
 
 			PlayInDesktop();
-			Xdo("mousemove {0} {1} click 1", snap.X, snap.Y);
+			Click(Get<PictureBox>("_btnSnap"));
 			Assert.IsTrue(Until(delegate { return Directory.GetFiles(personal, "vlcsnap-*.png").Length > before; }));
 			foreach (string file in Directory.GetFiles(personal, "vlcsnap-*.png"))
 				if (File.GetLastWriteTime(file) > DateTime.Now.AddMinutes(-1))
@@ -158,8 +157,7 @@ namespace LiquidVideo.Tests
 		[Test]
 		public void CloseButtonClosesTheWindow()
 		{
-			Point close = Center(Get<PictureBox>("_btnOK"));
-			Xdo("mousemove {0} {1} click 1", close.X, close.Y);
+			Click(Get<PictureBox>("_btnOK"));
 			Assert.AreEqual(DialogResult.OK, w.DialogResult);
 			Assert.IsTrue(w.IsDisposed);
 		}
@@ -195,8 +193,8 @@ namespace LiquidVideo.Tests
 		}
 
 		// Types the name of the file, in the folder of the current one, into the dialog that File opens in the middle
-		// of the screen (keys go to the window under the pointer); removed
-		// once the dialog took it, it is not there any more when the dialog is closed
+		// of the screen (keys go to the window under the pointer); removed once the dialog took it, it is not there
+		// any more when the dialog is closed
 		private void ChooseFile(string file, bool remove)
 		{
 			OpenFileDialog dialog = Get<OpenFileDialog>("openFileDialog");
