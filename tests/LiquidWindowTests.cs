@@ -78,7 +78,7 @@ namespace LiquidVideo.Tests
 		{
 			string other = Path.Combine(Path.GetDirectoryName(Get<string>("_defaultFile")), "other.mpg");
 			File.Copy(Get<string>("_defaultFile"), other, true);
-			ChooseFile(other, false);
+			Assert.AreEqual(1, ChooseFile(other, false));
 			File.Delete(other);
 			Assert.AreEqual(other, Get<string>("_fileName"));
 		}
@@ -124,9 +124,11 @@ namespace LiquidVideo.Tests
 		public void PlayInDesktopPlaysOnTheRootWindow()
 		{
 			PlayInDesktop();
-			Assert.IsFalse(Get<CheckBox>("_cbIE").Checked);
 			Rectangle screen = Screen.PrimaryScreen.Bounds;
 			Assert.IsTrue(IsVideo(Pixel(new Point(screen.Right - 5, screen.Height * 3 / 4))));
+			Click(Get<CheckBox>("_cbIE"));
+			Click(Get<CheckBox>("_cbDT"));
+			Assert.IsFalse(Get<CheckBox>("_cbIE").Checked);
 		}
 
 		[Test]
@@ -193,19 +195,22 @@ namespace LiquidVideo.Tests
 		}
 
 		// Types the name of the file, in the folder of the current one, into the dialog that File opens in the middle
-		// of the screen (keys go to the window under the pointer); removed once the dialog took it, it is not there
-		// any more when the dialog is closed
-		private void ChooseFile(string file, bool remove)
+		// of the screen below the window (keys go to the window under the pointer); removed once the dialog took it,
+		// it is not there any more when the dialog is closed. A second Return would take a second dialog; gives how
+		// many took the file
+		private int ChooseFile(string file, bool remove)
 		{
 			OpenFileDialog dialog = Get<OpenFileDialog>("openFileDialog");
-			CancelEventHandler removeFile = delegate { File.Delete(file); };
-			if (remove) dialog.FileOk += removeFile;
+			int taken = 0;
+			CancelEventHandler removeFile = delegate { taken++; if (remove) File.Delete(file); };
+			dialog.FileOk += removeFile;
 			Process.Start("xdotool", "sleep 3 key Return sleep 1 key Return sleep 0.5 mousemove_relative 1 1");
 			Rectangle screen = Screen.PrimaryScreen.Bounds;
-			Xdo("mousemove {0} {1}", screen.Width / 2, screen.Height / 2);
+			Xdo("mousemove {0} {1}", screen.Width / 2, screen.Height * 3 / 5);
 			Process.Start("xdotool", "sleep 2 type --delay 20 " + Path.GetFileName(file));
 			Get<Button>("_btnFile").PerformClick();
 			dialog.FileOk -= removeFile;
+			return taken;
 		}
 
 		private void Play()
@@ -215,10 +220,8 @@ namespace LiquidVideo.Tests
 			Pump(1500);
 		}
 
-		// Play is enabled by Internet Explorer's box, which Desktop's unticks
 		private void PlayInDesktop()
 		{
-			Click(Get<CheckBox>("_cbIE"));
 			Click(Get<CheckBox>("_cbDT"));
 			Play();
 		}

@@ -123,7 +123,6 @@ namespace LiquidVideo
 			_pictureBox.MouseDown += new MouseEventHandler(OnDropperToolMouseDown);
 			_btnOK.Click += new EventHandler(OnButtonOKClicked);
 			_btnPlay.Click += new EventHandler(OnButtonPlayClicked);   
-			_btnFile.Click += new EventHandler(OnButtonFileClicked); 
 			_btnStop.Click += new EventHandler(OnButtonStopClicked);  
 			_btnSnap.Click += new EventHandler(OnButtonSnapClicked); 
 			_btnPlay.Enabled= false;
@@ -663,7 +662,11 @@ namespace LiquidVideo
 
 		private void _cbDT_CheckStateChanged(object sender, System.EventArgs e)
 		{
-			if(_cbDT.Checked)  _cbIE.Checked = false ; 
+			if(_cbDT.Checked)  
+			{
+				_cbIE.Checked = false ;
+				_btnPlay.Enabled =true ;
+			}
 		}
 	}
 }
