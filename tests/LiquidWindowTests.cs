@@ -202,14 +202,14 @@ namespace LiquidVideo.Tests
 		{
 			OpenFileDialog dialog = Get<OpenFileDialog>("openFileDialog");
 			int taken = 0;
-			CancelEventHandler removeFile = delegate { taken++; if (remove) File.Delete(file); };
-			dialog.FileOk += removeFile;
+			CancelEventHandler fileTaken = delegate { taken++; if (remove) File.Delete(file); };
+			dialog.FileOk += fileTaken;
 			Process.Start("xdotool", "sleep 3 key Return sleep 1 key Return sleep 0.5 mousemove_relative 1 1");
 			Rectangle screen = Screen.PrimaryScreen.Bounds;
 			Xdo("mousemove {0} {1}", screen.Width / 2, screen.Height * 3 / 5);
 			Process.Start("xdotool", "sleep 2 type --delay 20 " + Path.GetFileName(file));
 			Get<Button>("_btnFile").PerformClick();
-			dialog.FileOk -= removeFile;
+			dialog.FileOk -= fileTaken;
 			return taken;
 		}
 
