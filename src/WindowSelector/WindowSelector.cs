@@ -81,7 +81,7 @@ namespace LiquidVideo
 		private Cursor _cursorDropper;
 
 		private IntPtr _hPreviousWindow;
-		private static bool bIELauncheded = false;
+		private static bool bIELaunched = false;
 
 		string vlcInstallDirectory=string.Empty;  
 
@@ -497,9 +497,9 @@ namespace LiquidVideo
 			{
 				bool bIERun=false;
 				IntPtr prevHWND=IntPtr.Zero;
-				if(!bIELauncheded)
+				if(!bIELaunched)
 				{
-					bIELauncheded=true;  
+					bIELaunched=true;  
 					SHDocVw.ShellWindows shellWindows = new SHDocVw.ShellWindowsClass();                  
 					IE = new SHDocVw.InternetExplorerClass();
 					// Become not invisible.
@@ -557,7 +557,7 @@ namespace LiquidVideo
 			{
 				System.Diagnostics.Debug.WriteLine(ex);
 			}
-			bIELauncheded=false;			 
+			bIELaunched=false;			 
 		}
 
 		private void OnButtonSnapClicked(Object sender, EventArgs e)
@@ -580,7 +580,7 @@ namespace LiquidVideo
 
 		private void playerTask_Completed (object sender, AsynTaskCompletedEventArgs e)
 		{
-			object[] panics = (object[])e.Result;
+			object[] errors = (object[])e.Result;
 		}
 
 		private void OnButtonStopClicked(Object sender, EventArgs e)
