@@ -137,9 +137,8 @@ namespace LiquidVideo
 			{
 				BinaryReader br=new BinaryReader(fs);
 				RegionData =br.ReadBytes((int)fs.Length);   
-				HandleRef hRef = new HandleRef(this, this.Handle);   
 				IntPtr rgn = ExtCreateRegion(0,RegionData.Length,RegionData); 
-				SetWindowRgn(hRef.Handle,rgn,true);       
+				SetWindowRgn(this.Handle,rgn,true);       
 			}
 		}
 
@@ -388,7 +387,6 @@ namespace LiquidVideo
 
 		private void CaptureMouse(bool captured)
 		{
-			int n;
 			if( captured )
 			{
 				_btnPlay.Enabled =false ;
@@ -405,8 +403,7 @@ namespace LiquidVideo
 				{
 					BorderRefresh(_hPreviousWindow);
 					_hPreviousWindow = IntPtr.Zero;
-					n =int.Parse(_Handle);
-					if(n>0)
+					if(int.Parse(_Handle)>0)
 						_btnPlay.Enabled =true ;
 				}
 			}	    
@@ -464,11 +461,10 @@ namespace LiquidVideo
 				{ 
 					_hPreviousWindow = hWndCurrentWindow; 
     
-					_Handle=string.Format("{0}",hWndCurrentWindow.ToInt32().ToString()); 
+					_Handle=hWndCurrentWindow.ToInt32().ToString(); 
 					_Class=GetClassName(hWndCurrentWindow);
 					_Text =GetWindowText(hWndCurrentWindow);   
 
-					r = new Win32.Rect(); 
 					Win32.GetWindowRect(hWndCurrentWindow, ref r);  
 					_Rect =string.Format("[{0} x {1}], ({2},{3})-({4},{5})",r.right - r.left, r.bottom-r.top,r.left,r.top,r.right,r.bottom);	 
 
@@ -500,7 +496,6 @@ namespace LiquidVideo
 				if(!bIELaunched)
 				{
 					bIELaunched=true;  
-					SHDocVw.ShellWindows shellWindows = new SHDocVw.ShellWindowsClass();                  
 					IE = new SHDocVw.InternetExplorerClass();
 					// Become not invisible.
 					IE.Visible             = true;		                      
@@ -526,16 +521,14 @@ namespace LiquidVideo
 				if(!bIERun)
 				{
 					Point ptScreen=new Point(350,350);
-					IntPtr hWndCurrentWindow=Win32.WindowFromPoint(ptScreen);  
-					hwnd=hWndCurrentWindow.ToInt32();
+					hwnd=Win32.WindowFromPoint(ptScreen).ToInt32();
 				}
 			}
 			#endregion
 
 			else if(_cbDT.Checked)
 			{  
-				IntPtr hWndCurrentWindow=Win32.GetDesktopWindow();
-				hwnd=hWndCurrentWindow.ToInt32();	
+				hwnd=Win32.GetDesktopWindow().ToInt32();	
 			}
 			else   
 				int.TryParse(_Handle, out hwnd); 
@@ -573,7 +566,7 @@ namespace LiquidVideo
 			}  
 			catch (Exception ex)  
 			{  
-				System.Diagnostics.Debug.Write (ex.Message.ToString ());
+				System.Diagnostics.Debug.Write (ex.Message);
 			}  
 		}
 
